@@ -1,0 +1,7 @@
+namespace Evdeza.WPF.Common.Converters
+{
+    public class BooleanToBooleanConverter : BooleanConverter<bool>
+    {
+        
+    }
+}

@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace Evdeza.WPF.Common.Converters
+{
+    public class BooleanToVisibilityConverter : BooleanConverter<Visibility>
+    {
+        
+    }
+}

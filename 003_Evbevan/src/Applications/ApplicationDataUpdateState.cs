@@ -1,0 +1,10 @@
+namespace Evbevan.Applications
+{
+    public enum ApplicationDataUpdateState
+    {
+        Init,
+        NoApplication,
+        Success,
+        Error
+    }
+}

@@ -1,0 +1,10 @@
+namespace Evbevan.Applications
+{
+    public enum ApplicationDownloaderState
+    {
+        Init,
+        DownloadingApplication,
+        ApplicationFileDownloaded,
+        Error
+    }
+}

@@ -1,0 +1,11 @@
+namespace Evbevan.Applications
+{
+    public enum ApplicationVersionPresetType
+    {
+        Unknown,
+        Stable,
+        Beta,
+        LatestVersion,
+        Custom
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evbevan.Devices
+{
+    public enum EvdezaAdbDeviceType
+    {
+        Unknown,
+        Pico,
+        OculusGo
+    }
+}
