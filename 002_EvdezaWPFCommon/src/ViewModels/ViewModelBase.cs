@@ -1,5 +1,3 @@
-using Evdeza.CSharp.Common;
-
 namespace Evdeza.WPF.Common.ViewModels
 {
     public class ViewModelBase : NotifyPropertyChangedImpl
