@@ -1,3 +1,4 @@
+using Evdeza.Processes.External;
 using Evdeza.Processes.External.ADB;
 using Evdeza.WPF.Common;
 using Evdeza.WPF.Common.Commands;

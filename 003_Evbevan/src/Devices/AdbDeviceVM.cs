@@ -460,26 +460,14 @@ namespace Evbevan.Devices
                         //Transfer
                         m_AdbProcess.WakeUp(Device);
                         m_AdbProcess.CreateDirectoryHierarchy(Device, AppDirectories.HeadsetDataRoot);
-                        m_AdbProcess.DumpLogcat(Device, lHeadsetLogFilePath, AdbLogcatLevel.None, LOGCAT_FILTER_UNITY).ThrowIfError();
+                        m_AdbProcess.DumpLogcat(Device, lHeadsetLogFilePath, AdbLogcatLevel.Verbose, LOGCAT_FILTER_UNITY).ThrowIfError();
                         m_AdbProcess.CopyFromDevice(Device, lHeadsetLogFilePath, lDestinationLogFilePath).ThrowIfError();
                         m_AdbProcess.DeleteFile(Device, lHeadsetLogFilePath);
                         ZipFile.CreateFromDirectory(lTempDirectoryPath, lDirectoryToZip.FullName, CompressionLevel.Optimal, true);
 
                         //Upload
                         lDirectoryToZip.Refresh();
-                        WebHelper.IMultipartContent[] lMultipartContents = new WebHelper.IMultipartContent[]
-                        {
-                            new WebHelper.StringMultipartContent("filename", lDirectoryToZip.Name),
-                            new WebHelper.FileMultipartContent("uploadinput", lDirectoryToZip.FullName, lDirectoryToZip.Name)
-                        };
-                        using(WebClient lWebClient = WebHelper.GetNewWebClient())
-                        {
-                            string lResult = lWebClient.Encoding.GetString(WebHelper.SentMultipartFormData(lWebClient, URL.UPLOAD_DATA, lMultipartContents, WebRequestMethods.Http.Post)) ?? string.Empty;
-                            if(!lResult.ToLower().Contains("1ok"))
-                            {
-                                throw new WebException(lResult, WebExceptionStatus.UnknownError);
-                            }
-                        }
+                        ApplicationDataUpdater.UploadFile(lDirectoryToZip);
                     }
                     finally
                     {

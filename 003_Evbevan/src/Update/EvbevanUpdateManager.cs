@@ -252,4 +252,45 @@ namespace Evbevan.Update
 
 	}
 
+	public class EvbevanUpdateInfo
+	{
+
+		public EvbevanUpdateVersionInfo[] VersionHistory { get; }
+		public string UpdaterArchiveUrl { get; }
+		public string UpdaterApplicationFileName { get; }
+
+		public EvbevanUpdateInfo(EvbevanUpdateVersionInfo[] pVersionHistory, string pUpdaterArchiveUrl, string pUpdaterApplicationFileName)
+		{
+			VersionHistory = pVersionHistory;
+			UpdaterArchiveUrl = pUpdaterArchiveUrl;
+			UpdaterApplicationFileName = pUpdaterApplicationFileName;
+		}
+
+	}
+
+	public class EvbevanCheckUpdateResult
+	{
+
+		public bool IsUpdateAvailable { get; }
+		public Version UpdateVersion { get; }
+		public bool IsMandatory { get; }
+		public string UpdaterArchiveUrl { get; }
+		public string UpdaterApplicationFileName { get; }
+		public string UpdateArchiveUrl { get; }
+		public string UpdateApplicationFileName { get; }
+
+		public EvbevanCheckUpdateResult(bool pIsUpdateAvailable, Version pUpdateVersion, bool pIsMandatory
+			, string pUpdaterArchiveUrl, string pUpdaterApplicationFileName, string pUpdateArchiveUrl, string pUpdateApplicationFileName)
+		{
+			IsUpdateAvailable = pIsUpdateAvailable;
+			UpdateVersion = pUpdateVersion;
+			IsMandatory = pIsMandatory;
+			UpdaterArchiveUrl = pUpdaterArchiveUrl;
+			UpdaterApplicationFileName = pUpdaterApplicationFileName;
+			UpdateArchiveUrl = pUpdateArchiveUrl;
+			UpdateApplicationFileName = pUpdateApplicationFileName;
+		}
+
+	}
+
 }

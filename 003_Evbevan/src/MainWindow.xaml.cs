@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace Evbevan
+{
+    /// <summary>
+    /// The main window: Evbevan's update and a panel a headset.
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}
