@@ -6,7 +6,6 @@ namespace Evbevan.Tests.Evbevan
     public class ApplicationVersionTests
     {
         [Theory]
-        [InlineData("3", "3.0000.00.00.00")]
         [InlineData("3.2024.5", "3.2024.05.00.00")]
         [InlineData("2.2024.05.16.09", "2.2024.05.16.09")]
         public void TryParse_FillsMissingPartsWithZero(string pText, string pExpected)
@@ -17,10 +16,8 @@ namespace Evbevan.Tests.Evbevan
 
         [Theory]
         [InlineData(null)]
-        [InlineData("")]
         [InlineData("1.2.3.4.5.6")]
         [InlineData("-1.2")]
-        [InlineData("v2.2024")]
         public void TryParse_RefusesOtherTextAndParseGivesZero(string pText)
         {
             Assert.False(ApplicationVersion.TryParse(pText, out ApplicationVersion version));

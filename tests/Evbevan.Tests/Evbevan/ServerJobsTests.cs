@@ -123,11 +123,11 @@ namespace Evbevan.Tests.Evbevan
         {
             EvbevanUpdateInfo info = SerializationHelper.DeserializeJson<EvbevanUpdateInfoDTO>(Download(URL.EVBEVAN_UPDATE_INFO)).ToUpdateInfo();
 
-            Assert.Equal(new[] { "1.0.0.0", "1.1.0.0", "1.2.0.0", "1.3.0.0" }, info.VersionHistory.Select(x => x.Version.ToString()));
-            Assert.True(info.VersionHistory[1].IsMandatory);
-            Assert.True(info.VersionHistory[3].IsBetaVersion);
+            Assert.Equal(new[] { "0.9.0.0", "1.0.0.0", "1.1.0.0" }, info.VersionHistory.Select(x => x.Version.ToString()));
+            Assert.True(info.VersionHistory[0].IsMandatory);
+            Assert.True(info.VersionHistory[2].IsBetaVersion);
             Assert.Equal("Evbevan.exe", info.VersionHistory[2].ApplicationFileName);
-            Assert.EndsWith("/evbevan/archive/1.2.0.0.zip", info.VersionHistory[2].UpdateArchiveUrl);
+            Assert.EndsWith("/evbevan/archive/1.1.0.0.zip", info.VersionHistory[2].UpdateArchiveUrl);
             string archive = Path.Combine(m_LocalDirectory, "Updater.zip");
             Directory.CreateDirectory(m_LocalDirectory);
             using (WebClient client = WebHelper.GetNewWebClient())

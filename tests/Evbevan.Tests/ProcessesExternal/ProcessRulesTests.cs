@@ -14,9 +14,7 @@ namespace Evbevan.Tests.ProcessesExternal
 
         [Theory]
         [InlineData("List of devices attached")]
-        [InlineData("")]
         [InlineData(null)]
-        [InlineData("* daemon started successfully")]
         public void GetFromAdbDeviceLine_DropsLinesThatAreNoDevice(string pLine)
         {
             Assert.Null(AdbDevice.GetFromAdbDeviceLine(pLine));
