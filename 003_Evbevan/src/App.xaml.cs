@@ -1,10 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows;
 using Evbevan.Configuration;
+using Evbevan.Devices;
 using Evbevan.Directories;
 
 namespace Evbevan
@@ -65,6 +67,13 @@ namespace Evbevan
             MainWindowVM lViewModel = new MainWindowVM();
             MainWindow = new MainWindow { DataContext = lViewModel };
             MainWindow.Show();
+            Exit += (pSender, pExitArgs) =>
+            {
+                foreach (AdbDeviceVM lDeviceVM in lViewModel.Devices.ToArray())
+                {
+                    lDeviceVM.KillDevice();
+                }
+            };
             lViewModel.Start();
         }
 

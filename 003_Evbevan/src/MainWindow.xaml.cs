@@ -3,7 +3,7 @@ using System.Windows;
 namespace Evbevan
 {
     /// <summary>
-    /// The main window: Evbevan's update and a panel a headset.
+    /// The main window: Evbevan's update and one panel per headset.
     /// </summary>
     public partial class MainWindow : Window
     {

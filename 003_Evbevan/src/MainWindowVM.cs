@@ -30,7 +30,7 @@ namespace Evbevan
         #region Properties
 
         /// <summary>
-        /// Gets one view model a connected headset.
+        /// Gets one view model per connected headset.
         /// </summary>
         public ObservableCollection<AdbDeviceVM> Devices { get; }
 

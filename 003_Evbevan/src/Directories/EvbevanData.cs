@@ -9,7 +9,8 @@ namespace Evbevan.Directories
     public static class EvbevanData
     {
         /// <summary>
-        /// Deletes Evbevan's folder on the headset, with the screenshots and logcat dumps it holds.
+        /// Deletes Evbevan's whole folder on the headset (AppDirectories.HeadsetDataRoot) and all it holds:
+        /// screenshots, logcat dumps, logs and the archived app sessions.
         /// </summary>
         public static void Delete(AdbProcessLauncher pAdbProcess, EvdezaAdbDevice pDevice)
         {

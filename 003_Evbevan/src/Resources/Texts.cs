@@ -47,7 +47,7 @@ namespace Evbevan.Resources
 
         public const string MSG_OPEN_SCREENSHOTS_DIRECTORY_ERROR = "The screenshots folder could not be opened.";
         public const string MSG_TAKE_SCREENSHOT_ERROR = "The screenshot could not be taken.";
-        public const string MSG_TAKE_SCREENSHOT_INFO_FORMAT = "Screenshots are saved in a folder a headset under {0}.";
+        public const string MSG_TAKE_SCREENSHOT_INFO_FORMAT = "Screenshots are saved in one folder per headset under {0}.";
 
         public const string MSG_RESET_APP_SESSION_CONFIRM = "Archive the application's session and start a new one? The headset reboots.";
         public const string MSG_RESET_APP_SESSION_ERROR = "The application's session could not be reset.";
