@@ -47,7 +47,17 @@ namespace Evdeza.Processes.External
 		/**
 		 * Gets all the processes created by this instance (and that are still running).
 		 */
-		public ReadOnlyCollection<Process> LaunchedProcesses => this.m_LaunchedProcesses.AsReadOnly();
+		public ReadOnlyCollection<Process> LaunchedProcesses
+		{
+			get
+			{
+				// A copy taken under the lock, as the Exited handler changes the list on another thread.
+				lock (this.m_LaunchedProcesses)
+				{
+					return new List<Process>(this.m_LaunchedProcesses).AsReadOnly();
+				}
+			}
+		}
 
 		//--------------------------------------------------
 
@@ -230,6 +240,15 @@ namespace Evdeza.Processes.External
 			{
 				this.m_LaunchedProcesses.Add(pProcess);
 			}
+			// A process that exited before it was listed may have run its Exited handler already,
+			// so it is taken out here; HasExited runs outside the lock, as it may raise Exited.
+			if (pProcess.HasExited)
+			{
+				lock (this.m_LaunchedProcesses)
+				{
+					this.m_LaunchedProcesses.Remove(pProcess);
+				}
+			}
 		}
 
 		/**
@@ -265,8 +284,11 @@ namespace Evdeza.Processes.External
 		public ProcessResponse GetNewProcessResponse(string pArgs = null)
 		{
 			// Blocks the caller until the process exits, which is why the screen sharing and live
-			// logcat methods call StartNewProcess instead.
-			return this.GetProcessResponse(this.StartNewProcess(pArgs));
+			// logcat methods call StartNewProcess instead. The process is released once answered.
+			using (Process process = this.StartNewProcess(pArgs))
+			{
+				return this.GetProcessResponse(process);
+			}
 		}
 
 		//--------------------------------------------------

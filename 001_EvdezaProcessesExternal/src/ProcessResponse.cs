@@ -5,6 +5,7 @@
  */
 using System;
 using System.Diagnostics;
+using System.Threading.Tasks;
 
 namespace Evdeza.Processes.External
 {
@@ -50,7 +51,16 @@ namespace Evdeza.Processes.External
 		 * Constructs a new process response from the given process.
 		 */
 		public ProcessResponse(Process pProcess)
-			: this(pProcess.StandardOutput.ReadToEnd(), pProcess.StandardError.ReadToEnd())
+			: this(pProcess.StandardError.ReadToEndAsync(), pProcess)
+		{
+		}
+
+		/**
+		 * Reads the output while the error stream is read in the background, so a process that fills
+		 * either pipe before closing the other one cannot block.
+		 */
+		private ProcessResponse(Task<string> pError, Process pProcess)
+			: this(pProcess.StandardOutput.ReadToEnd(), pError.Result)
 		{
 		}
 

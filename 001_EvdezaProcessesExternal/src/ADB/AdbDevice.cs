@@ -156,7 +156,8 @@ namespace Evdeza.Processes.External.ADB
 		}
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			// Built from the same fields as Equals, so equal records hash alike.
+			return HashCode.Combine(this.Serial, this.State, this.Product, this.Model, this.Name);
 		}
 
 		public static bool operator == (AdbDevice pDeviceA, AdbDevice pDeviceB)

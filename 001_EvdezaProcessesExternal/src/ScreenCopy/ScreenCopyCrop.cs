@@ -40,7 +40,7 @@ namespace Evdeza.Processes.External.ScreenCopy
 		}
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return System.HashCode.Combine(this.SizeX, this.SizeY, this.OffsetX, this.OffsetY);
 		}
 
 		public static bool operator == (ScreenCopyCrop pCropA, ScreenCopyCrop pCropB)

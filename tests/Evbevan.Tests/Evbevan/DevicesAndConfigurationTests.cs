@@ -1,3 +1,4 @@
+using System.Linq;
 using Evdeza.Processes.External.ADB;
 using Evdeza.Processes.External.ScreenCopy;
 using Evbevan.Configuration;
@@ -47,6 +48,7 @@ namespace Evbevan.Tests.Evbevan
             Assert.Equal(new ScreenCopyCrop(1528, 1536, 316, 192), Device("PA1").DefaultScreenCopyCrop);
             Assert.Equal(new ScreenCopyCrop(1528, 1536, 300, 1200), Device("PA1").ConfigurationScreenCopyCrop);
             Assert.Equal(Device("1K1").DefaultScreenCopyCrop, Device("1K1").ConfigurationScreenCopyCrop);
+            Assert.Single(new[] { Device("PA1").DefaultScreenCopyCrop, Device("PA1").DefaultScreenCopyCrop }.Distinct());
             Assert.Null(Device("X1").DefaultScreenCopyCrop);
             Assert.Null(Device("X1").ConfigurationScreenCopyCrop);
         }

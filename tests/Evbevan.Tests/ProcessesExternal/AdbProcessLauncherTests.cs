@@ -20,6 +20,8 @@ namespace Evbevan.Tests.ProcessesExternal
 
             Assert.Equal(new[] { GO_SERIAL, PICO_SERIAL }, devices.Select(x => x.Serial));
             Assert.Equal(new AdbDevice(PICO_SERIAL, AdbDeviceState.Device, "Pico G2 4K", "Pico G2 4K", "PicoG2"), devices[1]);
+            // Records parsed on another call hash alike, so a set keeps one per headset.
+            Assert.Equal(devices, devices.Union(m_Adb.GetConnectedDevices()));
         }
 
         [Fact]

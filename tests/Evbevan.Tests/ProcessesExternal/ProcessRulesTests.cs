@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Evdeza.Processes.External;
 using Evdeza.Processes.External.ADB;
 using Xunit;
@@ -10,6 +11,11 @@ namespace Evbevan.Tests.ProcessesExternal
         private class MissingBinaryLauncher : ExternalProcessLauncher
         {
             protected override string ProcessBinaryPath => "ExternalProcesses/missing.exe";
+        }
+
+        private class ShellLauncher : ExternalProcessLauncher
+        {
+            protected override string ProcessBinaryPath => "/bin/sh";
         }
 
         [Theory]
@@ -54,6 +60,18 @@ namespace Evbevan.Tests.ProcessesExternal
             Assert.True(failed.ErrorContains("delete_failed", true));
             Assert.False(failed.ErrorContains("delete_failed"));
             Assert.False(ok.OutputContains(string.Empty));
+        }
+
+        [Fact]
+        public void GetNewProcessResponse_ReadsAnErrorStreamLargerThanThePipe()
+        {
+            ShellLauncher shell = new ShellLauncher();
+            Task<ProcessResponse> run = Task.Run(() => shell.GetNewProcessResponse("-c \"yes error 2>/dev/null | head -c 200000 >&2; echo done\""));
+
+            Assert.True(run.Wait(10000));
+            Assert.Equal("done", run.Result.Output.Trim());
+            Assert.Equal(200000, run.Result.Error.Length);
+            Assert.Empty(shell.LaunchedProcesses);
         }
 
         [Fact]
