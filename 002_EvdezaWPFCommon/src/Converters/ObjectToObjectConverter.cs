@@ -15,7 +15,7 @@ namespace Evdeza.WPF.Common.Converters
         public virtual object Convert(object pValue, Type pTargetType, object pParameter, CultureInfo pCulture)
         {
             var key = pValue?.ToString();
-            if (Items != null && Items.Contains(key)) return Items[key];
+            if (key != null && Items != null && Items.Contains(key)) return Items[key];
             return DefaultValue ?? pValue;
         }
 
