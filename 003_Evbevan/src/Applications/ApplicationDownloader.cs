@@ -157,7 +157,13 @@ namespace Evbevan.Applications
                 m_CurrentClient.DownloadFileCompleted += delegate (object sender, AsyncCompletedEventArgs args)
                 {
                     if (args.Cancelled)
+                    {
+                        // ResetState already cleared the client and the state: only the client and
+                        // the partial file are left to release.
+                        ((WebClient)sender).Dispose();
+                        DeleteFile(targetFilePath);
                         return;
+                    }
 
                     var currentClient = (WebClient)sender;
                     m_CurrentClient = null;

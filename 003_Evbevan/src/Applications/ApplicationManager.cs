@@ -250,7 +250,7 @@ namespace Evbevan.Applications
             }, (sender, args) =>
             {
                 ApplicationVersion pAppVersion;
-                ApplicationVersion = ApplicationVersion.TryParse(args.Result as string, out pAppVersion) ? pAppVersion : ApplicationVersion.Zero;
+                ApplicationVersion = args.Error == null && ApplicationVersion.TryParse(args.Result as string, out pAppVersion) ? pAppVersion : ApplicationVersion.Zero;
             });
         }
 
@@ -547,6 +547,12 @@ namespace Evbevan.Applications
                 }
             }, (sender, args) =>
             {
+                if (args.Error != null)
+                {
+                    m_AdbDeviceViewModel.ShowError(Texts.MSG_EVDEZA_APP_CONFIGURATION_ERROR, args.Error.Message);
+                    m_AdbDeviceViewModel.IsBusy = false;
+                    return;
+                }
                 UpdateEvdezaAppconfig(headsetFilePath, localFileInfo, args.Result as EvdezaAppConfigurationDTO);
             });
         }

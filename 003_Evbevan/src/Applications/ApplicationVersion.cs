@@ -1,9 +1,9 @@
 /*
  * Holds a five-part version and converts it to and from dotted text. TryParse matches the text
  * with a regular expression and fills absent trailing parts with zero. Parse wraps it so that text
- * that does not match yields Zero instead of failing. ToString writes the parts back with padding,
- * and the ordering operators build on Equals and on >, which compares parts from Major down to
- * Hour.
+ * that does not match, or has a part too large for an int, yields Zero instead of failing. ToString
+ * writes the parts back with padding, and the ordering operators build on Equals and on >, which
+ * compares parts from Major down to Hour.
  */
 using System.Text.RegularExpressions;
 
@@ -37,20 +37,22 @@ namespace Evbevan.Applications {
             Match vMatch = vRegExpApplicationVersion.Match(pStringVersion ?? string.Empty);
 
             if (vMatch.Success) {
-                // Groups that took no part in the match read as zero, so "3.2024.5" becomes 3,
-                // 2024, 5, 0, 0.
-                int vMajor = vMatch.Groups["major"].Success ? int.Parse(vMatch.Groups["major"].Value) : 0;
-                int vYear = vMatch.Groups["year"].Success ? int.Parse(vMatch.Groups["year"].Value) : 0;
-                int vMonth = vMatch.Groups["month"].Success ? int.Parse(vMatch.Groups["month"].Value) : 0;
-                int vDay = vMatch.Groups["day"].Success ? int.Parse(vMatch.Groups["day"].Value) : 0;
-                int vHour = vMatch.Groups["hour"].Success ? int.Parse(vMatch.Groups["hour"].Value) : 0;
-                pVersion = new ApplicationVersion(vMajor, vYear, vMonth, vDay, vHour);
-                return true;
+                try {
+                    // Groups that took no part in the match read as zero, so "3.2024.5" becomes 3,
+                    // 2024, 5, 0, 0.
+                    int vMajor = vMatch.Groups["major"].Success ? int.Parse(vMatch.Groups["major"].Value) : 0;
+                    int vYear = vMatch.Groups["year"].Success ? int.Parse(vMatch.Groups["year"].Value) : 0;
+                    int vMonth = vMatch.Groups["month"].Success ? int.Parse(vMatch.Groups["month"].Value) : 0;
+                    int vDay = vMatch.Groups["day"].Success ? int.Parse(vMatch.Groups["day"].Value) : 0;
+                    int vHour = vMatch.Groups["hour"].Success ? int.Parse(vMatch.Groups["hour"].Value) : 0;
+                    pVersion = new ApplicationVersion(vMajor, vYear, vMonth, vDay, vHour);
+                    return true;
+                } catch (System.OverflowException) {
+                    // A part too long for an int is refused like any other unreadable text.
+                }
             }
-            else {
-                pVersion = Zero;
-                return false;
-            }
+            pVersion = Zero;
+            return false;
         }
 
         public static ApplicationVersion Parse(string pStringVersion) {

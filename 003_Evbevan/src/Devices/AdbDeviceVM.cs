@@ -576,6 +576,10 @@ namespace Evbevan.Devices
                 },
                 delegate (object pSender, RunWorkerCompletedEventArgs pArgs)
                 {
+                    if(pArgs.Error != null)
+                    {
+                        ShowError(Texts.MSG_DELETE_EVBEVAN_DATA_ERROR, pArgs.Error.Message);
+                    }
                     KillDevice();
                 }
             );
@@ -593,10 +597,16 @@ namespace Evbevan.Devices
             (
                 delegate (object pSender, DoWorkEventArgs pArgs)
                 {
-                    LaunchCustomAdbCommand("shell setprop persist.pxr.force.home fr.evdeza.pico,com.unity3d.player.UnityPlayerNativeActivityPico");
+                    LaunchCustomAdbCommand("shell setprop persist.pxr.force.home fr.evdeza.pico,com.unity3d.player.UnityPlayerNativeActivityPico").ThrowIfError();
                 },
                 delegate (object pSender, RunWorkerCompletedEventArgs pArgs)
                 {
+                    if(pArgs.Error != null)
+                    {
+                        ShowError(Texts.MSG_INIT_KIOSK_MODE_PICO_ERROR, pArgs.Error.Message);
+                        IsBusy = false;
+                        return;
+                    }
                     RebootDevice(false);
                 }
             );

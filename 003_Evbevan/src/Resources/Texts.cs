@@ -34,10 +34,12 @@ namespace Evbevan.Resources
 
         public const string MSG_CONFIG_SHARE_SCREEN_CONFIRM = "The headset's settings are open. Show the headset's screen?";
         public const string MSG_DELETE_EVBEVAN_DATA_CONFIRM = "Delete Evbevan's data on this headset?";
+        public const string MSG_DELETE_EVBEVAN_DATA_ERROR = "Evbevan's data could not be deleted on this headset.";
         public const string MSG_INIT_KIOSK_MODE_PICO_CONFIRM = "Start this Pico headset in kiosk mode? It reboots.";
+        public const string MSG_INIT_KIOSK_MODE_PICO_ERROR = "Kiosk mode could not be set on this headset.";
         public const string MSG_REBOOT_CONFIRM = "Reboot this headset?";
 
-        public const string MSG_EVDEZA_APP_CONFIGURATION_ERROR = "The application's configuration could not be written.";
+        public const string MSG_EVDEZA_APP_CONFIGURATION_ERROR = "The application's configuration could not be read or written.";
         public const string MSG_EVDEZA_APP_CONFIGURATION_SUCCESS = "The application's configuration was written. The headset reboots.";
 
         public const string MSG_INSTALL_ERROR = "The application could not be installed.";
