@@ -1,5 +1,6 @@
-// Lists the connected headsets through the 001 library and, for each, prints its state, battery,
-// MAC address and company app, then takes a screenshot into the Screenshots folder beside the program.
+// Lists the connected headsets through the EvdezaProcessesExternal library and, for each, prints
+// its state, battery, MAC address and company app, then takes a screenshot into the Screenshots
+// folder beside the program.
 using System;
 using System.IO;
 using Evdeza.Processes.External.ADB;
