@@ -128,7 +128,7 @@ namespace Evbevan.Applications
             catch { }
         }
 
-        public void DownnloadLatestApplicationFileAsync()
+        public void DownloadLatestApplicationFileAsync()
         {
             if (this.IsBusy)
                 return;

@@ -249,8 +249,8 @@ namespace Evbevan.Applications
                 m_InstalledApplications.AddRange(EvdezaAdbDevice.EvdezaApplicationNames.Where(x => m_AdbProcess.HasInstalledPackage(m_AdbDeviceViewModel.Device, x)));
             }, (sender, args) =>
             {
-                ApplicationVersion pAppVersion;
-                ApplicationVersion = args.Error == null && ApplicationVersion.TryParse(args.Result as string, out pAppVersion) ? pAppVersion : ApplicationVersion.Zero;
+                ApplicationVersion appVersion;
+                ApplicationVersion = args.Error == null && ApplicationVersion.TryParse(args.Result as string, out appVersion) ? appVersion : ApplicationVersion.Zero;
             });
         }
 
@@ -328,7 +328,7 @@ namespace Evbevan.Applications
         {
             DownloaderProgress = 0;
             UpdateState = ApplicationUpdateState.DownloadingFile;
-            AppDownloader.DownnloadLatestApplicationFileAsync();
+            AppDownloader.DownloadLatestApplicationFileAsync();
         }
 
         private bool CanInstallNewVersion()

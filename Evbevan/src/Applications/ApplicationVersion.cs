@@ -56,7 +56,7 @@ namespace Evbevan.Applications {
         }
 
         public static ApplicationVersion Parse(string pStringVersion) {
-            return TryParse(pStringVersion, out ApplicationVersion vParsedApplicationVesion) ? vParsedApplicationVesion : Zero;
+            return TryParse(pStringVersion, out ApplicationVersion vParsedApplicationVersion) ? vParsedApplicationVersion : Zero;
         }
         public ApplicationVersion(int pMajor, int pYear, int pMonth, int pDay, int pHour) {
             Major = pMajor;

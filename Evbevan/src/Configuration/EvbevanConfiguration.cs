@@ -110,7 +110,7 @@ namespace Evbevan.Configuration
         #region Properties
 
         public int FpsPico { get; }
-        public int FspOculusGo { get; }
+        public int FpsOculusGo { get; }
         public int MaxSize { get; }
         public int BitRate { get; }
         public string Encoder { get; }
@@ -119,10 +119,10 @@ namespace Evbevan.Configuration
 
         #region Constructor
 
-        public EvbevanScreenCopyConfiguration(int pFpsPico, int pFspOculusGo, int pMaxSize, int pBitRate, string pEncoder)
+        public EvbevanScreenCopyConfiguration(int pFpsPico, int pFpsOculusGo, int pMaxSize, int pBitRate, string pEncoder)
         {
             FpsPico = pFpsPico;
-            FspOculusGo = pFspOculusGo;
+            FpsOculusGo = pFpsOculusGo;
             MaxSize = pMaxSize;
             BitRate = pBitRate;
             Encoder = pEncoder;

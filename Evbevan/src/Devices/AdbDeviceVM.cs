@@ -180,7 +180,7 @@ namespace Evbevan.Devices
             LogcatManager = new LogcatManager(this);
             m_HasSeenScreenshotInfo = false;
             m_RefreshBatteryTimer = new Timer(REFRESH_DEVICE_BATTERY_INTERVAL) { Enabled = false };
-            m_RefreshBatteryTimer.Elapsed += (sender, args) => UpdateBaterryStatus();
+            m_RefreshBatteryTimer.Elapsed += (sender, args) => UpdateBatteryStatus();
 
             RefreshDeviceData(true);
         }
@@ -234,7 +234,7 @@ namespace Evbevan.Devices
             RaiseOnKilled();
         }
 
-        private void UpdateBaterryStatus()
+        private void UpdateBatteryStatus()
         {
             BatteryStatus = m_AdbProcess.GetBatteryStatus(Device) ?? new AdbDeviceBatteryStatus(0, 0, false);
         }
@@ -282,7 +282,7 @@ namespace Evbevan.Devices
                 {
                     if(pIsInitialization)
                     {
-                        UpdateBaterryStatus();
+                        UpdateBatteryStatus();
                         MacAddress = m_AdbProcess.GetMacAddress(Device);
                         if(Device.Type == EvdezaAdbDeviceType.Pico)
                         {
@@ -427,8 +427,8 @@ namespace Evbevan.Devices
                 {
                     string lTempDirectoryPath = Path.Combine(   AppDirectories.GetTempFilesDirectoryForDevice(Device),
                                                                 $"Data_{Device.Serial}_{DateTime.Now:yyyyMMddHHmmss}");
-                    string lDirectoryToZipPath = lTempDirectoryPath + ".zip";
-                    FileInfo lDirectoryToZip = new FileInfo(lDirectoryToZipPath);
+                    string lZipFilePath = lTempDirectoryPath + ".zip";
+                    FileInfo lZipFile = new FileInfo(lZipFilePath);
                     AppDirectories.CreateIfNecessary(lTempDirectoryPath);
                     try
                     {
@@ -463,11 +463,11 @@ namespace Evbevan.Devices
                         m_AdbProcess.DumpLogcat(Device, lHeadsetLogFilePath, AdbLogcatLevel.Verbose, LOGCAT_FILTER_UNITY).ThrowIfError();
                         m_AdbProcess.CopyFromDevice(Device, lHeadsetLogFilePath, lDestinationLogFilePath).ThrowIfError();
                         m_AdbProcess.DeleteFile(Device, lHeadsetLogFilePath);
-                        ZipFile.CreateFromDirectory(lTempDirectoryPath, lDirectoryToZip.FullName, CompressionLevel.Optimal, true);
+                        ZipFile.CreateFromDirectory(lTempDirectoryPath, lZipFile.FullName, CompressionLevel.Optimal, true);
 
                         //Upload
-                        lDirectoryToZip.Refresh();
-                        ApplicationDataUpdater.UploadFile(lDirectoryToZip);
+                        lZipFile.Refresh();
+                        ApplicationDataUpdater.UploadFile(lZipFile);
                     }
                     finally
                     {
@@ -475,10 +475,10 @@ namespace Evbevan.Devices
                         {
                             AppDirectories.DeleteDirectory(lTempDirectoryPath);
                         }
-                        lDirectoryToZip.Refresh();
-                        if(lDirectoryToZip.Exists)
+                        lZipFile.Refresh();
+                        if(lZipFile.Exists)
                         {
-                            File.Delete(lDirectoryToZip.FullName);
+                            File.Delete(lZipFile.FullName);
                         }
                     }
                 },
@@ -498,16 +498,16 @@ namespace Evbevan.Devices
         }
         private void InstallCustomApplication()
         {
-            OpenFileDialog lLogFileDialog = new OpenFileDialog
+            OpenFileDialog lApkFileDialog = new OpenFileDialog
             {
                 Title = Texts.L_APP_TITLE,
                 Multiselect = false,
                 Filter = Texts.L_APK_FILES_FILTER + "|*.apk",
             };
-            bool? lDialogResult = lLogFileDialog.ShowDialog();
+            bool? lDialogResult = lApkFileDialog.ShowDialog();
             if(lDialogResult == true)
             {
-                string lFilePath = lLogFileDialog.FileName;
+                string lFilePath = lApkFileDialog.FileName;
                 IsBusy = true;
                 IsInstallingCustomApp = true;
                 BackgroundWorkerkHelper.StartNew
@@ -524,7 +524,7 @@ namespace Evbevan.Devices
                         }
                         else
                         {
-                            ShowInformation(Texts.MSG_INSTALL_SUCESS);
+                            ShowInformation(Texts.MSG_INSTALL_SUCCESS);
                         }
                         IsInstallingCustomApp = false;
                         RefreshDeviceData(false);

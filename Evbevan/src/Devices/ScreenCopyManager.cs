@@ -205,7 +205,7 @@ namespace Evbevan.Devices
             switch (m_AdbDeviceViewModel.Device.Type)
             {
                 case EvdezaAdbDeviceType.Pico: return EvbevanConfiguration.Current.ScreenCopyConfiguration.FpsPico;
-                case EvdezaAdbDeviceType.OculusGo: return EvbevanConfiguration.Current.ScreenCopyConfiguration.FspOculusGo;
+                case EvdezaAdbDeviceType.OculusGo: return EvbevanConfiguration.Current.ScreenCopyConfiguration.FpsOculusGo;
                 default: return 0;
             }
         }

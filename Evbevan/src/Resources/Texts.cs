@@ -43,7 +43,7 @@ namespace Evbevan.Resources
         public const string MSG_EVDEZA_APP_CONFIGURATION_SUCCESS = "The application's configuration was written. The headset reboots.";
 
         public const string MSG_INSTALL_ERROR = "The application could not be installed.";
-        public const string MSG_INSTALL_SUCESS = "The application was installed.";
+        public const string MSG_INSTALL_SUCCESS = "The application was installed.";
         public const string MSG_UPDATE_ERROR = "The application could not be updated.";
         public const string MSG_UPDATE_SUCCESS = "The application was updated. The headset reboots.";
 

@@ -65,7 +65,7 @@ namespace Evbevan.Tests.Evbevan
             Assert.Equal(1000, configuration.RefreshDevicesInterval);
             Assert.Equal(20000, configuration.RefreshDeviceDataInterval);
             Assert.Equal(30, configuration.ScreenCopyConfiguration.FpsPico);
-            Assert.Equal(15, configuration.ScreenCopyConfiguration.FspOculusGo);
+            Assert.Equal(15, configuration.ScreenCopyConfiguration.FpsOculusGo);
             Assert.Equal(2000, configuration.ScreenCopyConfiguration.MaxSize);
             Assert.Equal(1, configuration.ScreenCopyConfiguration.BitRate);
             Assert.Equal("OMX.qcom.video.encoder.avc", configuration.ScreenCopyConfiguration.Encoder);

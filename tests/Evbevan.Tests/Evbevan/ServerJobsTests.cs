@@ -55,7 +55,7 @@ namespace Evbevan.Tests.Evbevan
                     ended.Set();
                 }
             };
-            pDownloader.DownnloadLatestApplicationFileAsync();
+            pDownloader.DownloadLatestApplicationFileAsync();
             Assert.True(ended.Wait(10000));
             return pDownloader.State;
         }
