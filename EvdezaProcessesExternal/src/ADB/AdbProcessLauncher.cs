@@ -237,10 +237,10 @@ namespace Evdeza.Processes.External.ADB
 				return string.Empty;
 			}
 			
-			Regex addressRegex = new Regex("versionName=\\s?(?<value>[^\\r\\n\\s]+)[\\r\\n\\s]?", RegexOptions.IgnoreCase);
+			Regex versionRegex = new Regex("versionName=\\s?(?<value>[^\\r\\n\\s]+)[\\r\\n\\s]?", RegexOptions.IgnoreCase);
 			// grep runs on the device; only the first versionName value found is returned, or
 			// empty when there is none.
-			return addressRegex.Match(this.GetNewProcessResponse(this.GetCommandForDevice(pDevice, "shell \"dumpsys package " + pApplicationPackageName + " | grep versionName\"")).Output?.Replace("\r", string.Empty) ?? string.Empty).Groups["value"].Value ?? string.Empty;
+			return versionRegex.Match(this.GetNewProcessResponse(this.GetCommandForDevice(pDevice, "shell \"dumpsys package " + pApplicationPackageName + " | grep versionName\"")).Output?.Replace("\r", string.Empty) ?? string.Empty).Groups["value"].Value ?? string.Empty;
 		}
 
 		/**
@@ -326,9 +326,9 @@ namespace Evdeza.Processes.External.ADB
 			pCommandBuilder.Append(" *:" + AdbLogcatLevel.Silent.ToParameter());
 
 			// Start capturing logs for the supplied applications.
-			foreach (string pApplicationName in pFilterApplications)
+			foreach (string applicationName in pFilterApplications)
 			{
-				pCommandBuilder.Append(" " + pApplicationName + ":" + pMinLogLevel.ToParameter());
+				pCommandBuilder.Append(" " + applicationName + ":" + pMinLogLevel.ToParameter());
 			}
 		}
 

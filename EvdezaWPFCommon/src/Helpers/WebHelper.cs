@@ -93,11 +93,11 @@ namespace Evdeza.WPF.Common.Helpers
 
             public void AddToContent(MultipartFormDataContent pContent)
             {
-                var imageData = File.ReadAllBytes(FilePath);
+                var fileData = File.ReadAllBytes(FilePath);
                 if (!string.IsNullOrEmpty(SentFileName))
-                    pContent.Add(new ByteArrayContent(imageData), Name, SentFileName); // Post request
+                    pContent.Add(new ByteArrayContent(fileData), Name, SentFileName); // Post request
                 else
-                    pContent.Add(new ByteArrayContent(imageData), Name); // Post request
+                    pContent.Add(new ByteArrayContent(fileData), Name); // Post request
             }
         }
     }
