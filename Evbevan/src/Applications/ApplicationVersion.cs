@@ -78,8 +78,7 @@ namespace Evbevan.Applications {
 
         public override bool Equals(object pObj) {
             bool vEqual = false;
-            if (pObj is ApplicationVersion) {
-                ApplicationVersion vApplicationVersion = (ApplicationVersion)pObj;
+            if (pObj is ApplicationVersion vApplicationVersion) {
                 // Two values are equal only when all five parts match.
                 vEqual = Major == vApplicationVersion.Major && Year == vApplicationVersion.Year && Month == vApplicationVersion.Month && Day == vApplicationVersion.Day && Hour == vApplicationVersion.Hour;
             }

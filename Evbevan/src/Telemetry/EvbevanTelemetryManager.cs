@@ -33,8 +33,7 @@ namespace Evbevan.Telemetry
 					};
 					using (WebClient client = WebHelper.GetNewWebClient())
 					{
-						byte[] result = WebHelper.SentMultipartFormData(client, Resources.URL.NOTIFY_EVBEVAN_OPENING, multipartContents, "POST");
-						string jsonResponse = client.Encoding.GetString(result);
+						WebHelper.SentMultipartFormData(client, Resources.URL.NOTIFY_EVBEVAN_OPENING, multipartContents, "POST");
 					}
 				}, null);
 		}
